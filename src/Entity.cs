@@ -14,8 +14,16 @@ public abstract class Entity : MonoBehaviour {
 	// Orientation up/down
 	public const short UP = 3;
 	public const short DOWN = 4;
+	public const short TOP = UP;
+	public const short BOTTOM = DOWN;
 	
 	public const short NONE = 6;
+	
+	// Contact states of a collision
+	public const short   	CSTART             	 	= 0;
+	public const short 		CEND               	 	= 1;
+	public const short	 	CDURING            	 	= 3;	
+	public const short   	CACTION				 	= 4;
 	
 	/// <summary>
 	/// State values share numbers with the direction constants and both are short, so passing one

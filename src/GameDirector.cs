@@ -10,11 +10,6 @@ public class GameDirector: MonoBehaviour {
 	public const short    	PLAYING       			= 3;
 	public const short    	END           			= 6;
 
-	public const short   	CSTART             	 	= 0;
-	public const short 		CEND               	 	= 1;
-	public const short	 	CDURING            	 	= 3;	
-	public const short   	CACTION				 	= 4;
-
 	private short   		gameState;
 
 	private GameObject 		GOConga;

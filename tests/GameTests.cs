@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in keeps one scene, so the tests take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// The jobs of the game, played through the scene that the start builds, with a fixed frame time.
+/// </summary>
+public class GameTests
+{
+	private const float dt = 0.02f;
+	private readonly List<string> printed = new List<string>();
+
+	private static GameDirector director { get { return GameObject.Find("Director").GetComponent<GameDirector>(); } }
+	private static ObjectGenerator generator { get { return director.GetComponent<ObjectGenerator>(); } }
+	private static SongPlayer player { get { return director.GetComponent<SongPlayer>(); } }
+	private static Conga conga { get { return GameObject.Find("Conga").GetComponent<Conga>(); } }
+	private static Person head { get { return conga.getPersonAtHead(); } }
+
+	private static string Text(string name)
+	{
+		return GameObject.Find(name).GetComponent<GUIText>().text;
+	}
+
+	private static int Count(string tag)
+	{
+		return GameObject.FindGameObjectsWithTag(tag).Length;
+	}
+
+	private static void Run(float seconds)
+	{
+		for (float t = 0; t < seconds; t += dt)
+			Engine.Frame(dt);
+		Assert.Empty(Engine.errors);
+	}
+
+	private static void Press(KeyCode key)
+	{
+		Engine.Press(key);
+		Run(dt);
+	}
+
+	/// <summary>Runs until n more beats have come, ending on the frame of the last one.</summary>
+	private static void Beats(int n)
+	{
+		for (int frames = 0; n > 0 && frames < 5000; frames++)
+		{
+			float before = player.getCurrentBeatTime();
+			Engine.Frame(dt);
+			if (player.getCurrentBeatTime() < before)
+				n--;
+		}
+		Assert.Equal(0, n);
+		Assert.Empty(Engine.errors);
+	}
+
+	private void Open()
+	{
+		Engine.Log = printed.Add;
+		Engine.Load(Level.Build);
+		Run(0.1f);
+	}
+
+	/// <summary>A round past its countdown, the head at (5,6) heading up, random spawning stopped.</summary>
+	private void Round()
+	{
+		Open();
+		Press(KeyCode.Return);
+		Beats(16);
+		generator.stopCreateBlocks();
+		generator.stopCreatePersons();
+	}
+
+	/// <summary>Places a block or a dancer at a cell, as ObjectGenerator does.</summary>
+	private static GameObject Place(GameObject prefab, int x, int y)
+	{
+		GameObject g = (GameObject)UnityEngine.Object.Instantiate(prefab);
+		Entity entity = g.GetComponent<Entity>();
+		entity.changeState(Entity.READY);
+		if (entity is Block)
+			((Block)entity).placeAtPoint(new Vector2(x, y));
+		else
+			((Person)entity).placeAtPoint(new Vector2(x, y));
+		entity.changeState(Entity.ACTIVE);
+		return g;
+	}
+
+	/// <summary>Dancers that join the line at the tail, one a beat, as recruits do.</summary>
+	private static List<Person> Recruits(int n)
+	{
+		List<Person> dancers = Enumerable.Range(0, n).Select(i => Place(generator.latinPrefab, 18, i).GetComponent<Person>()).ToList();
+		Run(dt);
+		foreach (Person p in dancers)
+		{
+			p.GetComponent<OTObject>().visible = false;
+			conga.addPerson(p);
+		}
+		return dancers;
+	}
+
+	/// <summary>The only gate, at a cell.</summary>
+	private static GameObject Gate(int x, int y)
+	{
+		foreach (GameObject old in GameObject.FindGameObjectsWithTag("Gate"))
+			UnityEngine.Object.Destroy(old);
+		GameObject gate = (GameObject)UnityEngine.Object.Instantiate(generator.gatePrefab);
+		Rect r = director.matrixRect;
+		gate.transform.position = new Vector2(x * 32 + r.x + 16, y * 32 - r.y + r.height + 16);
+		return gate;
+	}
+
+	private static void AssertCell(int x, int y, Person p)
+	{
+		Assert.Equal(new Vector2(x, y), p.getPersonMatrixPoint());
+	}
+
+	[Fact]
+	public void EnterStartsARound()
+	{
+		Open();
+		Assert.Equal(GameDirector.START_PHASE, director.getGameState());
+		Press(KeyCode.Return);
+		Assert.Equal(GameDirector.PLAYING, director.getGameState());
+		Assert.Equal("Score: 0", Text("textScore"));
+		Assert.Equal("Party: 0 %", Text("textParty"));
+		Assert.Equal("04:00", Text("textTime"));
+		Assert.Equal(1, conga.getCongaLineNumber());
+		AssertCell(5, 5, head);
+		Assert.True(GameObject.Find("Audio").GetComponent<AudioSource>().isPlaying);
+		Beats(4);
+	}
+
+	[Fact]
+	public void BeatsCountDownThenMoveTheLine()
+	{
+		Open();
+		Press(KeyCode.Return);
+		Beats(11);
+		Assert.Equal("", Text("textEnter"));
+		foreach (string count in new string[] { "3", "2", "1" })
+		{
+			Beats(1);
+			Assert.Equal(count, Text("textEnter"));
+			Assert.False(director.timeRunning);
+		}
+		AssertCell(5, 5, head);
+		Beats(1);
+		Assert.Equal("Conga!", Text("textEnter"));
+		Assert.True(director.timeRunning);
+		Beats(1);
+		Assert.Equal("", Text("textEnter"));
+		AssertCell(5, 6, head);
+		Beats(1);
+		AssertCell(5, 7, head);
+	}
+
+	[Fact]
+	public void ArrowsSteerTheHeadAndTheEdgeTurnsIt()
+	{
+		Round();
+		Press(KeyCode.RightArrow);
+		AssertCell(5, 6, head);
+		Beats(1);
+		AssertCell(6, 6, head);
+		Press(KeyCode.LeftArrow);
+		Beats(1);
+		AssertCell(7, 6, head);
+		Press(KeyCode.UpArrow);
+		Beats(8);
+		AssertCell(7, 14, head);
+		Beats(1);
+		AssertCell(8, 14, head);
+		Assert.Equal(Entity.RIGHT, head.getDirection());
+		Press(KeyCode.LeftArrow);
+		Beats(1);
+		AssertCell(9, 14, head);
+	}
+
+	[Fact]
+	public void BlocksAndDancersSpawnOnFreeCellsWhileTheClockRuns()
+	{
+		Open();
+		Press(KeyCode.Return);
+		// The head's way up is kept taken, so that nothing spawns in it.
+		for (int y = 6; y < 15; y++)
+			director.matrix[5, y] = 1;
+		Beats(14);
+		Assert.Equal(0, Count("Block"));
+		Assert.Equal(1, Count("Person"));
+		Beats(1);
+		Assert.Equal(1, Count("Block"));
+		Assert.Equal(2, Count("Person"));
+		Beats(1);
+		Run(3.0f);
+		Assert.Equal(1, Count("Block"));
+		Assert.Equal(3, Count("Person"));
+		Run(1.0f);
+		Assert.Equal(2, Count("Block"));
+		foreach (GameObject g in GameObject.FindGameObjectsWithTag("Block"))
+		{
+			Vector2 cell = g.GetComponent<Block>().getBlockMatrixPoint();
+			Assert.Equal(1, director.matrix[(int)cell.x, (int)cell.y]);
+		}
+	}
+
+	[Fact]
+	public void TheCellsAheadOfTheHeadCountAsTaken()
+	{
+		Round();
+		director.matrix[5, 9] = 1;
+		Beats(1);
+		AssertCell(5, 7, head);
+		Assert.Equal(new int[] { 0, 8, 1, 8, 0 }, new int[] { director.matrix[5, 6], director.matrix[5, 8], director.matrix[5, 9], director.matrix[5, 10], director.matrix[5, 11] });
+		Press(KeyCode.RightArrow);
+		Beats(1);
+		Assert.Equal(new int[] { 0, 0, 8, 8, 8, 0 }, new int[] { director.matrix[5, 8], director.matrix[5, 10], director.matrix[7, 7], director.matrix[8, 7], director.matrix[9, 7], director.matrix[10, 7] });
+	}
+}
