@@ -53,7 +53,7 @@ public class SongPlayer: MonoBehaviour {
 			// window.
 			BEAT_INTERVAL 			= 0.400f; 
 		} else {
-			source.loop 			= false;
+			source.loop 			= true;
 			BEAT_INTERVAL 			= 0.545454545f; 
 		}
 		source.Play();

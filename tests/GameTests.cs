@@ -71,9 +71,9 @@ public class GameTests
 	{
 		Open();
 		Press(KeyCode.Return);
-		Beats(16);
 		generator.stopCreateBlocks();
 		generator.stopCreatePersons();
+		Beats(16);
 	}
 
 	/// <summary>Places a block or a dancer at a cell, as ObjectGenerator does.</summary>
@@ -219,5 +219,227 @@ public class GameTests
 		Press(KeyCode.RightArrow);
 		Beats(1);
 		Assert.Equal(new int[] { 0, 0, 8, 8, 8, 0 }, new int[] { director.matrix[5, 8], director.matrix[5, 10], director.matrix[7, 7], director.matrix[8, 7], director.matrix[9, 7], director.matrix[10, 7] });
+	}
+
+	[Fact]
+	public void TheLineRecruitsALooseDancerAtTheTail()
+	{
+		Round();
+		Person dancer = Place(generator.afroPrefab, 5, 8).GetComponent<Person>();
+		Beats(2);
+		Run(0.1f);
+		Assert.Equal("Score: 20", Text("textScore"));
+		Assert.True(dancer.getOnConga());
+		Assert.Equal(1, conga.getCongaLineNumber());
+		Beats(1);
+		Assert.Equal(2, conga.getCongaLineNumber());
+		AssertCell(5, 9, head);
+		AssertCell(5, 8, dancer);
+		// Each follower takes the heading of the one before it.
+		Press(KeyCode.RightArrow);
+		Beats(1);
+		AssertCell(6, 9, head);
+		AssertCell(5, 9, dancer);
+		Beats(1);
+		AssertCell(6, 9, dancer);
+		Assert.Equal(Entity.RIGHT, dancer.getDirection());
+	}
+
+	[Fact]
+	public void ABlockKillsADancerAndAnEmptyLineEndsTheRound()
+	{
+		Round();
+		Person second = Recruits(1)[0];
+		Beats(1);
+		AssertCell(5, 7, head);
+		Person first = head;
+		Place(generator.blockPrefab, 6, 7);
+		Press(KeyCode.RightArrow);
+		Beats(1);
+		Run(0.1f);
+		Assert.Equal("Die", first.GetComponent<OTAnimatingSprite>().animationName);
+		Assert.Equal(0, Count("Block"));
+		// The head's heading passes on to the next dancer.
+		Beats(1);
+		Assert.Equal(second, head);
+		AssertCell(6, 7, second);
+		Run(0.1f);
+		Assert.True(first == null);
+		Place(generator.blockPrefab, 8, 7);
+		Beats(3);
+		Assert.Equal(0, conga.getCongaLineNumber());
+		Assert.Equal("GAME OVER", Text("textEnter"));
+	}
+
+	[Fact]
+	public void TheHeadRunningIntoTheLineCutsItThere()
+	{
+		Round();
+		List<Person> line = Recruits(5);
+		Beats(5);
+		Assert.Equal(6, conga.getCongaLineNumber());
+		foreach (KeyCode turn in new KeyCode[] { KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.LeftArrow })
+		{
+			Press(turn);
+			Beats(1);
+		}
+		// The head is now on the cell of the fifth dancer; the sixth is behind it.
+		Run(0.1f);
+		Assert.Equal("Die", line[3].GetComponent<OTAnimatingSprite>().animationName);
+		Beats(1);
+		Assert.Equal(4, conga.getCongaLineNumber());
+		Assert.False(line[4].getOnConga());
+		Assert.True(line[4] != null);
+		Assert.Equal(GameDirector.PLAYING, director.getGameState());
+	}
+
+	[Fact]
+	public void SpaceOnTheBeatDancesAndSmashesTheBlocksAround()
+	{
+		Round();
+		Place(generator.blockPrefab, 6, 6);
+		Place(generator.blockPrefab, 4, 5);
+		Place(generator.blockPrefab, 8, 6);
+		Press(KeyCode.Space);
+		Assert.True(head.getDoingConga());
+		Assert.Equal("UpConga1", head.GetComponent<OTAnimatingSprite>().animationName);
+		Run(0.1f);
+		Assert.Equal(1, Count("Block"));
+		Assert.Equal("Score: 40", Text("textScore"));
+		Assert.Equal("Party: 20 %", Text("textParty"));
+		Run(0.2f);
+		Assert.False(head.getDoingConga());
+		Assert.Equal("walkUp", head.GetComponent<OTAnimatingSprite>().animationName);
+		// Off the beat Space does nothing.
+		Beats(1);
+		Place(generator.blockPrefab, 6, 7);
+		Run(0.25f);
+		Press(KeyCode.Space);
+		Assert.False(head.getDoingConga());
+		Run(0.1f);
+		Assert.Equal(2, Count("Block"));
+	}
+
+	[Fact]
+	public void FullPartyGoesPartyHardUntilItDrains()
+	{
+		Round();
+		Place(generator.blockPrefab, 15, 10);
+		Place(generator.elvisPrefab, 15, 2);
+		director.partyLevel = 100;
+		Beats(1);
+		Run(dt);
+		Assert.Equal("PARTY HARD!!", Text("textEnter"));
+		Assert.Equal(0, Count("Block"));
+		Assert.Equal(1, Count("Person"));
+		Assert.Equal(1, Count("Gate"));
+		Gate(10, 7);
+		Assert.Equal(0.4f, player.BEAT_INTERVAL);
+		Assert.True(director.partyLevel < 100);
+		Press(KeyCode.Space);
+		Assert.False(head.getDoingConga());
+		Run(4.1f);
+		Assert.Equal(0, Count("Block"));
+		Run(22);
+		Assert.Equal("", Text("textEnter"));
+		Assert.Equal(0, Count("Gate"));
+		Assert.Equal(0.545454545f, player.BEAT_INTERVAL);
+		Run(4.1f);
+		Assert.Equal(1, Count("Block"));
+		generator.stopCreateBlocks();
+		UnityEngine.Object.Destroy(GameObject.FindGameObjectsWithTag("Block")[0]);
+		// The normal music goes on past the length of its clip.
+		Beats(20);
+	}
+
+	[Fact]
+	public void InPartyHardTheGateRescuesDancers()
+	{
+		Round();
+		List<Person> line = Recruits(4);
+		Beats(4);
+		director.partyLevel = 100;
+		Beats(1);
+		AssertCell(5, 11, head);
+		GameObject gate = Gate(5, 12);
+		Beats(4);
+		Run(0.1f);
+		Assert.Equal(4, printed.Count(m => m == "RESCUED!"));
+		Assert.Equal("Score: 200", Text("textScore"));
+		// After four rescues a new gate takes the old one's place.
+		Assert.True(gate == null);
+		Assert.Equal(1, Count("Gate"));
+		Beats(1);
+		Assert.Equal(1, conga.getCongaLineNumber());
+		Assert.Equal(line[3], head);
+		// The last dancer at a gate ends party hard.
+		Gate(5, 13);
+		Beats(1);
+		Run(0.1f);
+		Assert.Equal("", Text("textEnter"));
+		Assert.Equal(0, Count("Gate"));
+		Assert.Equal(1, conga.getCongaLineNumber());
+	}
+
+	[Fact]
+	public void TheClockEndsTheRoundAndEnterStartsAgain()
+	{
+		Round();
+		Assert.Equal("03:59", Text("textTime"));
+		Run(240);
+		Assert.Equal("00:00", Text("textTime"));
+		Assert.Equal("GAME OVER", Text("textEnter"));
+		Assert.Equal(GameDirector.END, director.getGameState());
+		Assert.False(GameObject.Find("Audio").GetComponent<AudioSource>().isPlaying);
+		Assert.True(head.GetComponent<OTAnimatingSprite>().paused);
+		GameDirector ended = director;
+		Press(KeyCode.Return);
+		Run(0.1f);
+		Assert.NotEqual(ended, director);
+		Assert.Equal(GameDirector.START_PHASE, director.getGameState());
+		Press(KeyCode.Return);
+		Assert.Equal("04:00", Text("textTime"));
+	}
+
+	[Fact]
+	public void EscapeQuitsDuringARound()
+	{
+		Round();
+		Press(KeyCode.Escape);
+		Assert.False(Application.isPlaying);
+	}
+
+	[Fact]
+	public void OTSoundsPlaysQueuedSoundsAndSetsTheVolume()
+	{
+		Engine.Load(() => { });
+		GameObject prefab = Engine.Prefab(new GameObject("Sounds"));
+		prefab.AddComponent<OTSounds>().soundClips = new OTSoundClip[]
+		{
+			new OTSoundClip { name = "Beat", url = "file://" + Path.Combine(AppContext.BaseDirectory, "Resources", "1fx.wav") },
+		};
+		OTSounds sounds = ((GameObject)UnityEngine.Object.Instantiate(prefab)).GetComponent<OTSounds>();
+		Assert.True(sounds.lookup["beat"].ready);
+		OTSound sound = new OTSound("BEAT");
+		sound.delay = 0.1f;
+		sound.repeat = 1;
+		Run(0.05f);
+		Assert.False(sound.isPlaying);
+		Run(0.1f);
+		Assert.True(sound.isPlaying);
+		Run(0.5f);
+		Assert.True(sound.isPlaying);
+		Run(0.6f);
+		Assert.Empty(sounds.sounds);
+		// A duration ends a sound before its clip does.
+		new OTSound("beat").duration = 0.2f;
+		Run(0.3f);
+		Assert.Empty(sounds.sounds);
+		sounds.volume = 2;
+		Run(dt);
+		Assert.Equal(1, AudioListener.volume);
+		sounds.mute = true;
+		Run(dt);
+		Assert.Equal(0, AudioListener.volume);
 	}
 }
