@@ -54,6 +54,7 @@ public static class Program
 		if (director.matrix == null)
 			return;
 		char[,] cells = new char[director.matrixColumns, director.matrixRows];
+		Person head = GameObject.Find("Conga").GetComponent<Conga>().getPersonAtHead();
 		foreach (string tag in new string[] { "Block", "Gate", "Person" })
 		{
 			foreach (GameObject g in GameObject.FindGameObjectsWithTag(tag))
@@ -65,7 +66,7 @@ public static class Program
 					continue;
 				Person person = g.GetComponent<Person>();
 				cells[x, y] = tag == "Block" ? '#' : tag == "Gate" ? 'G' : sprite.animationName == "Die" ? 'x'
-					: person == GameObject.Find("Conga").GetComponent<Conga>().getPersonAtHead() ? '@' : person.getOnConga() ? 'O' : 'o';
+					: person == head ? '@' : person.getOnConga() ? 'O' : 'o';
 			}
 		}
 		StringBuilder screen = new StringBuilder("\x1b[H+" + new string('-', director.matrixColumns) + "+\x1b[K\n");
