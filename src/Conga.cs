@@ -366,7 +366,7 @@ public class Conga : MonoBehaviour {
 		
 		// At most one waiting person joins per step, one cell behind the tail against its heading:
 		// tail at (4,6) moving UP gives (4,5).
-		if(toAddConga.Count > 0)
+		if(toAddConga.Count > 0 && congaLine.Count > 0)
 		{
 			Person lastPerson = congaLine[congaLine.Count - 1];
 			short lastDirection = lastPerson.getDirection();
@@ -406,7 +406,7 @@ public class Conga : MonoBehaviour {
 		
 			toAddConga.RemoveAt (0);	
 		}
-		else
+		else if(congaLine.Count > 0)
 		{
 			// Party mode is only entered on a step in which nobody joins.
 			if(director.partyLevel >= 100.0f)

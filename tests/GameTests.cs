@@ -266,6 +266,8 @@ public class GameTests
 		Run(0.1f);
 		Assert.True(first == null);
 		Place(generator.blockPrefab, 8, 7);
+		// The last dancer, dying, touches and recruits a loose one before it leaves the line.
+		Place(generator.afroPrefab, 8, 8);
 		Beats(3);
 		Assert.Equal(0, conga.getCongaLineNumber());
 		Assert.Equal("GAME OVER", Text("textEnter"));
