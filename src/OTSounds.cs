@@ -104,7 +104,10 @@ public class OTSounds:MonoBehaviour
 			OTSound sound = sounds[i];
 			
 			if(!sound.ready) 
+			{
+				i++;
 				continue;
+			}
 			
 			// A new sound waits one frame before it can start.
 			if(sound.tick == 0)

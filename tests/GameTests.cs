@@ -437,6 +437,14 @@ public class GameTests
 		new OTSound("beat").duration = 0.2f;
 		Run(0.3f);
 		Assert.Empty(sounds.sounds);
+		// A streamed clip that is not ready yet holds its sound back, and the frame goes on.
+		sounds.lookup["beat"].clip.isReadyToPlay = false;
+		OTSound streamed = new OTSound("beat");
+		Run(0.1f);
+		Assert.False(streamed.isPlaying);
+		sounds.lookup["beat"].clip.isReadyToPlay = true;
+		Run(dt);
+		Assert.True(streamed.isPlaying);
 		sounds.volume = 2;
 		Run(dt);
 		Assert.Equal(1, AudioListener.volume);
