@@ -14,6 +14,7 @@ public class SongPlayer: MonoBehaviour {
 	private GameObject go;
 	private GameDirector director;
 	private float beatTime;
+	private Coroutine introEnd;
 	public float BEAT_INTERVAL; // in seconds
 	private short MAX_LOOPS = 6;
 
@@ -43,6 +44,7 @@ public class SongPlayer: MonoBehaviour {
 	}
 
 	public void changebeatAndMusic(string _music) {
+		StopCoroutine(introEnd);
 		currentClip 				= (AudioClip)Resources.Load(_music);;
 		source.clip 				= currentClip;
 		source.volume 				= 1f;
@@ -57,13 +59,15 @@ public class SongPlayer: MonoBehaviour {
 			BEAT_INTERVAL 			= 0.545454545f; 
 		}
 		source.Play();
+		beatTime 					= Time.time;
 	}
 
 	public void play() {
 		source.Play();
 		beatTime 					= Time.time;
-		// The intro clip gives way to the looping second clip 0.2 s before its end.
-		StartCoroutine(DelayedCallback(currentClip.length - 0.2f));
+		// The intro clip gives way to the looping second clip 0.2 s before its end, unless the music
+		// is stopped or changed first.
+		introEnd = StartCoroutine(DelayedCallback(currentClip.length - 0.2f));
 	}
 
 	IEnumerator playFXWithDelay(short _number, float _delay) {
@@ -80,6 +84,7 @@ public class SongPlayer: MonoBehaviour {
 
 	public void stopMusic() {
 		source.Stop();
+		StopCoroutine(introEnd);
 	}
 
 	public void playFX(short _number, float delay) {
@@ -109,9 +114,10 @@ public class SongPlayer: MonoBehaviour {
 			// Keeps the overshoot so beats do not drift: a tick at 0.6 s with a 0.545 s interval
 			// sets the next start about 0.055 s back.
 			if (auxBeat > BEAT_INTERVAL) {
-				director.beatListener();
 				// Only one beat is sent per frame, so a long frame delays rather than skips beats.
+				// Set before the beat is sent, so music changed on the beat keeps its own start.
 				beatTime 				= Time.time - (auxBeat - BEAT_INTERVAL);
+				director.beatListener();
 			}
 		}
 	}

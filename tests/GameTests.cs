@@ -330,6 +330,8 @@ public class GameTests
 		Place(generator.elvisPrefab, 15, 2);
 		director.partyLevel = 100;
 		Beats(1);
+		// The fast beat counts from the start of its music.
+		Assert.Equal(0, player.getCurrentBeatTime());
 		Run(dt);
 		Assert.Equal("PARTY HARD!!", Text("textEnter"));
 		Assert.Equal(0, Count("Block"));
@@ -342,8 +344,12 @@ public class GameTests
 		Assert.False(head.getDoingConga());
 		Run(4.1f);
 		Assert.Equal(0, Count("Block"));
-		Run(22);
+		// Party hard ends between beats; the normal beat counts from there, with its music.
+		Run(20);
+		for (int frames = 0; Text("textEnter") != "" && frames < 500; frames++)
+			Run(dt);
 		Assert.Equal("", Text("textEnter"));
+		Assert.Equal(0, player.getCurrentBeatTime());
 		Assert.Equal(0, Count("Gate"));
 		Assert.Equal(0.545454545f, player.BEAT_INTERVAL);
 		Run(4.1f);
@@ -352,6 +358,20 @@ public class GameTests
 		UnityEngine.Object.Destroy(GameObject.FindGameObjectsWithTag("Block")[0]);
 		// The normal music goes on past the length of its clip.
 		Beats(20);
+	}
+
+	[Fact]
+	public void PartyHardDuringTheIntroKeepsItsMusic()
+	{
+		Open();
+		Press(KeyCode.Return);
+		Beats(2);
+		director.partyLevel = 100;
+		Beats(1);
+		Gate(15, 2);
+		// Past the end of the intro, which would have handed over to the normal loop.
+		Run(8);
+		Assert.Equal("loop2fast", GameObject.Find("Audio").GetComponent<AudioSource>().clip.name);
 	}
 
 	[Fact]

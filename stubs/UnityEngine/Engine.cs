@@ -361,9 +361,16 @@ namespace UnityEngine
 		internal bool started;
 
 		/// <summary>Runs the routine to its first yield now, the rest as its waits pass.</summary>
-		public void StartCoroutine(IEnumerator routine)
+		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			Engine.Step(new Coroutine { owner = this, routine = routine });
+			Coroutine c = new Coroutine { owner = this, routine = routine };
+			Engine.Step(c);
+			return c;
+		}
+
+		public void StopCoroutine(Coroutine routine)
+		{
+			Engine.coroutines.Remove(routine);
 		}
 
 		public static void print(object message)
