@@ -198,7 +198,7 @@ public class Conga : MonoBehaviour {
 			deletePerson(p);
 			if(congaLine.Count <= 0)
 			{
-				director.setGameState(6);	
+				director.setGameState(GameDirector.END);	
 			}
 			
 		}

@@ -227,7 +227,7 @@ public class GameDirector: MonoBehaviour {
 				// The first dancer, made in Start, is added here so the line starts with one
 				// person.
 				GOConga.GetComponent<Conga> ().addPerson(GOPerson.GetComponent<Person>());
-				changeState (Entity.ACTIVE, "Block");
+				changeState (Entity.ACTIVE, BLOCK_TAG);
 				// This adds a subscription on each entry into PLAYING.
 				player.beat += new SongPlayer.EventVoid(this.beatListener);
 				player.play ();
