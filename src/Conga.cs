@@ -86,9 +86,7 @@ public class Conga : MonoBehaviour {
 			{
 				while(congaLine.Count > index)
 				{
-					Person previous = congaLine[index];
-					
-					previous.setOnConga(false);
+					congaLine[index].setOnConga(false);
 					
 					congaLine.RemoveAt(index);
 				}
@@ -243,7 +241,7 @@ public class Conga : MonoBehaviour {
 			Vector2 pathPoint = p.getPersonMatrixPoint();
 				
 			
-			switch((int)p.getDirection())
+			switch(p.getDirection())
 			{
 				// Hitting the top row turns the person along the edge: right, or left when already
 				// in the last column. With 10 rows, a person at (3,9) moving up goes to (4,9)
@@ -378,7 +376,7 @@ public class Conga : MonoBehaviour {
 			int offsetX = 0;
 			int offsetY = 0;
 
-			switch((int)lastDirection)
+			switch(lastDirection)
 			{
 				case Entity.UP:
 					offsetY = -1;
@@ -435,10 +433,10 @@ public class Conga : MonoBehaviour {
 	/// </summary>
 	private Vector3 convertScreenPointForMatrixPoint(int x, int y, Transform _transform)
 	{
-		float _vector2Pos_x = x * director.matrixNodeSize + director.matrixRect.x;
-		float _vector2Pos_y = (y * director.matrixNodeSize) - director.matrixRect.y + director.matrixRect.height;
+		float screenX = x * director.matrixNodeSize + director.matrixRect.x;
+		float screenY = (y * director.matrixNodeSize) - director.matrixRect.y + director.matrixRect.height;
 		
-		return new Vector3(_vector2Pos_x + _transform.localScale.x*0.5f,_vector2Pos_y + _transform.localScale.y*0.5f,_transform.position.z);
+		return new Vector3(screenX + _transform.localScale.x*0.5f,screenY + _transform.localScale.y*0.5f,_transform.position.z);
 	}
 
 	/// <summary>
@@ -462,7 +460,7 @@ public class Conga : MonoBehaviour {
 		// be reached.
 		int offsetSquaresNumber = -1;
 		
-		switch((int)_headDirection)
+		switch(_headDirection)
 		{
 			case Entity.UP:
 			for(int i = (int)_headMPoint.y + 1; i < director.matrixRows; i++)
