@@ -93,8 +93,8 @@ public class Person: Entity {
 
 			// get the power sprite as reference
 			powerSprite = null;
-			OTAnimatingSprite[] childrens  = this.GetComponentsInChildren<OTAnimatingSprite>();
-			foreach (OTAnimatingSprite c in childrens) {	
+			OTAnimatingSprite[] children = this.GetComponentsInChildren<OTAnimatingSprite>();
+			foreach (OTAnimatingSprite c in children) {	
 				if (c.tag.Equals("Power")) {
 					powerSprite = c;
 					// Hidden before and after starting its animation, so the power sprite is not
@@ -217,7 +217,6 @@ public class Person: Entity {
 	public void doCongaListener() {
 		if (getOnConga()) {
 			print ("DO CONGA");
-			short direction = getDirection();
 			if (direction == Person.TOP) {
 				// Alternating even and odd positions pick different conga poses; left and right
 				// moves get no conga pose.
