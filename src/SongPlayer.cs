@@ -45,7 +45,7 @@ public class SongPlayer: MonoBehaviour {
 
 	public void changebeatAndMusic(string _music) {
 		StopCoroutine(introEnd);
-		currentClip 				= (AudioClip)Resources.Load(_music);;
+		currentClip 				= (AudioClip)Resources.Load(_music);
 		source.clip 				= currentClip;
 		source.volume 				= 1f;
 		source.pitch 				= 1;
