@@ -13,7 +13,7 @@ public class Person: Entity {
 	private GameDirector director;
 	private OTAnimatingSprite sprite;
 	private bool  onConga;
-	private short end_target;
+	private short endTarget;
 	private OTAnimatingSprite powerSprite;
 	private bool  doingConga;
 
@@ -41,7 +41,7 @@ public class Person: Entity {
 		changeState(Entity.ACTIVE);
 		director.doConga += new GameDirector.EventVoid(doCongaListener);
 		doingConga = false;
-		end_target = TO_NONE;
+		endTarget = TO_NONE;
 	}
 
 	public void deletePersonsAloneListener() {
@@ -51,11 +51,11 @@ public class Person: Entity {
 	}
 
 	public void setEndTarget(short _endTarget) {
-		end_target = _endTarget;
+		endTarget = _endTarget;
 	}
 
 	public short getEndTarget() {
-		return end_target;
+		return endTarget;
 	}
 
 	public void playDieAnimation() {
