@@ -9,7 +9,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The jobs of the game, played through the scene that the start builds, with a fixed frame time.
+/// What a player does in the game, played through the scene that the start builds, with a fixed frame time.
 /// </summary>
 public class GameTests
 {
